@@ -47,7 +47,6 @@ namespace QRCodeScannerMVC.Controllers
         }
 
         // POST: ฟังก์ชั่นสำหรับการอัพโหลดภาพ
-        [HttpPost]
         public ActionResult UploadProfilePicture1()
         {
             bool success = true;
@@ -137,6 +136,7 @@ namespace QRCodeScannerMVC.Controllers
         }
 
 
+        [HttpPost]
         public async Task<IActionResult> UploadProfilePicture1(int? IdAtOdrList, IFormFile picture,int M1, int M2, string name)
         {
             // ตรวจสอบว่ามีไฟล์ถูกส่งมา หรือไม่

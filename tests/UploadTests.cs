@@ -56,5 +56,48 @@ namespace QRCodeScannerMVC.Tests
             Assert.Equal(HttpStatusCode.NotFound, (await _client.GetAsync("/Upload/Edit/0")).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, (await _client.GetAsync("/Upload/Edit/299")).StatusCode);
         }
+
+        [Fact]
+        public async Task UploadProfilePicture_stores_photo_and_reading()
+        {
+            Add(new T_Mobile_MilePic { IdAtOdrList = 301, IDs = 11, Sta = "Y", FilePath2 = "/uploads/old.png" });
+            var bytes = new byte[] { 137, 80, 78, 71, 1, 2, 3 };
+            var start = await _client.PostAsync("/Upload/UploadProfilePicture", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["IdAtOdrList"] = "301", ["Sta"] = "Start", ["M1"] = "1500",
+                ["imageData"] = "data:image/png;base64," + Convert.ToBase64String(bytes),
+            }));
+            Assert.Equal(HttpStatusCode.Redirect, start.StatusCode);
+            Assert.Contains("PersonID=11", start.Headers.Location!.ToString());
+            var row = Row(301);
+            Assert.Equal(1500, row.M1);
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine("wwwroot", row.FilePath1.TrimStart('/'))));
+
+            await _client.PostAsync("/Upload/UploadProfilePicture", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["IdAtOdrList"] = "301", ["Sta"] = "End", ["M2"] = "1620",
+            }));
+            row = Row(301);
+            Assert.Equal(1620, row.M2);
+            Assert.Equal("/uploads/old.png", row.FilePath2);
+        }
+
+        [Fact]
+        public async Task UploadProfilePicture1_stores_file_or_refuses()
+        {
+            Add(new T_Mobile_MilePic { IdAtOdrList = 401, IDs = 12, Sta = "Y" });
+            async Task<string> Post(byte[] file)
+            {
+                var form = new MultipartFormDataContent { { new StringContent("401"), "IdAtOdrList" }, { new StringContent("900"), "M2" }, { new StringContent("End"), "name" } };
+                if (file != null) form.Add(new ByteArrayContent(file), "picture", "photo.png");
+                return await (await _client.PostAsync("/Upload/UploadProfilePicture1", form)).Content.ReadAsStringAsync();
+            }
+            Assert.Contains("No file uploaded.", await Post(null));
+            Assert.Contains("File size exceeds the limit.", await Post(new byte[1536001]));
+            Assert.Contains("\"success\":true", await Post(new byte[] { 1, 2, 3 }));
+            var row = Row(401);
+            Assert.Equal(900, row.M2);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine("wwwroot", row.FilePath2.TrimStart('/'))));
+        }
     }
 }
