@@ -1,8 +1,11 @@
+using Microsoft.AspNetCore.Http.Features;
 using Microsoft.EntityFrameworkCore;
 using QRCodeScannerMVC.DBContext;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddControllersWithViews();
+// the Edit form posts the camera photo as one data URL field, larger than the default form value limit
+builder.Services.Configure<FormOptions>(options => options.ValueLengthLimit = int.MaxValue);
 builder.Services.AddDbContext<ApplicationDbContext>(options =>
     options.UseSqlite(builder.Configuration.GetConnectionString("DefaultConnection")));
 

@@ -46,7 +46,6 @@ namespace QRCodeScannerMVC.Controllers
             return View(profilePicture);
         }
 
-        // POST: ฟังก์ชั่นสำหรับการอัพโหลดภาพ
         public ActionResult UploadProfilePicture1()
         {
             bool success = true;
@@ -136,6 +135,7 @@ namespace QRCodeScannerMVC.Controllers
         }
 
 
+        // POST: ฟังก์ชั่นสำหรับการอัพโหลดภาพ
         [HttpPost]
         public async Task<IActionResult> UploadProfilePicture1(int? IdAtOdrList, IFormFile picture,int M1, int M2, string name)
         {

@@ -61,7 +61,8 @@ namespace QRCodeScannerMVC.Tests
         public async Task UploadProfilePicture_stores_photo_and_reading()
         {
             Add(new T_Mobile_MilePic { IdAtOdrList = 301, IDs = 11, Sta = "Y", FilePath2 = "/uploads/old.png" });
-            var bytes = new byte[] { 137, 80, 78, 71, 1, 2, 3 };
+            var bytes = new byte[3500000]; // a camera photo
+            bytes[0] = 137;
             var start = await _client.PostAsync("/Upload/UploadProfilePicture", new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 ["IdAtOdrList"] = "301", ["Sta"] = "Start", ["M1"] = "1500",
