@@ -79,7 +79,6 @@ namespace QRCodeScannerMVC.Controllers
             // ตรวจสอบว่ามีรูปภาพที่ถูกอัปโหลดขึ้นมา หรือไม่
             string fileName = "";
             string filePath = "";
-            string names = Sta;
             if (!string.IsNullOrEmpty(imageData))
             {
                 string base64Data = imageData.Split(',')[1];
@@ -103,7 +102,7 @@ namespace QRCodeScannerMVC.Controllers
                 int PersonID = profilePicture?.IDs ?? 0;
                 if (profilePicture != null)
                 {
-                    if (names == "Start")
+                    if (Sta == "Start")
                     {                       
                         if (filePath1 != "/uploads/")
                         {
